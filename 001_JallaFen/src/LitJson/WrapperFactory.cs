@@ -1,0 +1,7 @@
+namespace JallaFen.LitJson
+{
+	/// <summary>
+	/// Creates empty wrappers for the reader to fill.
+	/// </summary>
+	public delegate IJsonWrapper WrapperFactory ();
+}
