@@ -151,16 +151,16 @@ namespace JallaFen {
 
 			Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - begin transition</color>");
 
-			// The current transition is a copy, but forceReload is not copied, so
-			// CurrentTransition always reports it as false.
 			_currentSceneTransition = new SceneTransition() {
 				scenes = transition.scenes, 
 				additive = transition.additive,
+				forceReload = transition.forceReload,
 				useAsync = transition.useAsync,
 				useLoadingScreen = transition.useLoadingScreen, 
 				loadingScreenName = transition.loadingScreenName,
 				parameter = transition.parameter
 			};
+			this.Publish(new OnSceneLoadStarted());
 
 
             // get the loadingscreen

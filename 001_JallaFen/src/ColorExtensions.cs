@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Security.Policy;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -11,8 +9,6 @@ using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using System.Runtime;
 using System.Runtime.CompilerServices;
-using UnityEngine.Rendering;
-using Random = UnityEngine.Random;
 
 namespace JallaFen {
     public static class ColorExtensions {

@@ -76,6 +76,24 @@ namespace JallaFen
 		{
 			return GetAsset<Object>(name);
 		}
+
+		/// <summary>
+		/// Loads the named asset from the bundle once; a name that is not in the bundle gives null.
+		/// </summary>
+		public T GetAsset<T>(string name) where T : Object
+		{
+			if (!_allAssetsNames.Contains(name))
+			{
+				return null;
+			}
+			Object asset;
+			if (!_assets.TryGetValue(name, out asset))
+			{
+				asset = _bundle.LoadAsset(name);
+				_assets[name] = asset;
+			}
+			return asset as T;
+		}
 		
 		public IEnumerable<Object> GetAllAssets()
 		{

@@ -77,7 +77,7 @@ namespace JallaFen
 			{
 				Current = this.Peek ();
 				var next = this.Dequeue ();
-				ResourcesCache.LoadBundle (next.Key, ExternalResourceLoaded, next.Value, false, true, true, null);
+				ResourcesCache.LoadBundle (next.Key, ExternalResourceLoaded, next.Value, false, true, true, OnExternalResourceError);
 				// Counted after the dequeue, so the one in progress is added back: 4 queued gives
 				// 4.
 				_total = this.Count + 1;
@@ -123,7 +123,7 @@ namespace JallaFen
 			{
 				Current = this.Peek ();
 				var next = this.Dequeue ();
-				ResourcesCache.LoadBundle (next.Key, ExternalResourceLoaded, next.Value, false, true, true, null);
+				ResourcesCache.LoadBundle (next.Key, ExternalResourceLoaded, next.Value, false, true, true, OnExternalResourceError);
 			}
 			else if(this.Count == 0 && queueCallback != null)
 			{

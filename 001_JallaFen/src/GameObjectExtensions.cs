@@ -7,15 +7,11 @@ using System.Runtime;
 using System.Runtime.CompilerServices;
 using System.Security.Policy;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 namespace JallaFen {
     public static class GameObjectExtensions {

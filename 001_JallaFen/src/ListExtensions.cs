@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Security.Policy;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -13,8 +11,6 @@ using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using System.Runtime;
 using System.Runtime.CompilerServices;
-using UnityEngine.Rendering;
-using Random = UnityEngine.Random;
 
 namespace JallaFen {
     public static class ListExtensions {

@@ -123,9 +123,9 @@ namespace JallaFen {
 					obj.pooler = null;
 					return obj.gameObject;
 				} else {
-					// A newly created instance is not given the parent that a pooled instance
-					// receives.
-					return CreateInstance(pool.prefab);
+					var instance = CreateInstance(pool.prefab);
+					ActivateInstance(instance, parent);
+					return instance;
 				}
 				}
 			}
