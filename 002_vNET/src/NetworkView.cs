@@ -1,3 +1,4 @@
+using Lidgren.Network;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -163,7 +164,7 @@ namespace vNET
             onNetworkInstantiateMethod.Invoke(component, data);        
         }
 
-        private MethodInfo FindOnNetworkInstantiate(out MonoBehaviour component)
+        internal MethodInfo FindOnNetworkInstantiate(out MonoBehaviour component)
         {
             MethodInfo onNetworkInstantiateMethod = null;
             component = null;
@@ -411,7 +412,7 @@ namespace vNET
             monoBehaviourContainingRpc = null;
 
             //Search on the cached MonoBehavoiurs
-            foreach (KeyValuePair<string, MonoBehaviour> componentInGameObject in componentsOnGameObject)
+            foreach (KeyValuePair<string, MonoBehaviour> componentInGameObject in this.componentsOnGameObject)
             {
                 if (componentInGameObject.Value.TryGetRpcMethodInfo(rpcName, out methodInfo))
                 {
@@ -447,7 +448,7 @@ namespace vNET
 
             //Search on the cached MonoBehaviours for the typeName first
             MonoBehaviour targetComponent;
-            if (componentsOnGameObject.TryGetValue(typeName, out targetComponent))
+            if (this.componentsOnGameObject.TryGetValue(typeName, out targetComponent))
             {
                 return targetComponent.TryGetRpcMethodInfo(rpcName, out methodInfo);
             }
@@ -477,6 +478,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendRPC(id, rpcEnum, target, data);
@@ -487,6 +489,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendBufferedRPC(id, rpcEnum, target, data);
@@ -502,6 +505,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendRPC(id, rpcEnum, targets, data);
@@ -517,6 +521,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendBufferedRPC(id, rpcEnum, targets, data);
@@ -534,6 +539,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             //Exceute the RPC locally if we are the target
@@ -583,6 +589,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendRPC(id, rpcEnum, type.GetType().Name, target, data);
@@ -593,6 +600,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendBufferedRPC(id, rpcEnum, type.GetType().Name, target, data);
@@ -608,6 +616,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendRPC(id, rpcEnum, type.GetType().Name, targets, data);
@@ -623,6 +632,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendBufferedRPC(id, rpcEnum, type.GetType().Name, targets, data);
@@ -639,6 +649,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             //Exceute the RPC locally if we are the target
@@ -687,6 +698,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendRPC(id, rpcEnum, type.Name, target, data);
@@ -697,6 +709,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendBufferedRPC(id, rpcEnum, type.Name, target, data);
@@ -712,6 +725,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendRPC(id, rpcEnum, type.Name, targets, data);
@@ -727,6 +741,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             network.SendBufferedRPC(id, rpcEnum, type.Name, targets, data);
@@ -743,6 +758,7 @@ namespace vNET
             if (network == null)
             {
                 Debug.LogWarning("There is no active server associated to this network view");
+                return;
             }
 
             //Exceute the RPC locally if we are the target

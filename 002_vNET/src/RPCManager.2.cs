@@ -1,10 +1,11 @@
+using Lidgren.Network;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace vNET
 {
     internal delegate void WriteDelegate(NetOutgoingMessage om, object obj);
-    internal delegate void ReadDelegate(NetIncomingMessage im, out object obj);
+    internal delegate object ReadDelegate(NetIncomingMessage im);
 
     /// <summary>
     /// Reads and dispatches remote calls and keeps the buffered ones: on a client, incoming

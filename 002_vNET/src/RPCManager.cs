@@ -1,3 +1,4 @@
+using Lidgren.Network;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,6 +43,14 @@ namespace vNET
 
         internal override void SendRPC(NetworkPlayer target)
         {
+            SendRPC(target, RPCTypes.BufferedInstantiate);
+        }
+
+        /// <summary>
+        /// The same spawn goes live as Instantiate, and replayed from the buffer as BufferedInstantiate.
+        /// </summary>
+        internal void SendRPC(NetworkPlayer target, RPCTypes rpcType)
+        {
             //If there is a custom list of players to send, don't continue if this player id is not on the list
             if(targetPlayers != null && !targetPlayers.Contains(target.id))
             {
@@ -51,7 +60,7 @@ namespace vNET
             //Send the RPC to the specific player
             NetOutgoingMessage om = network.server.CreateMessage(NetMessageType.Data);
 
-            om.Write((byte)4);
+            om.Write((byte)rpcType);
             om.Write(networkViewID);
             if(target == network.networkViews[networkViewID].owner)
             {

@@ -1,3 +1,4 @@
+using Lidgren.Network;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using Lidgren.Network;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -151,6 +152,18 @@ namespace vNET
             if (client != null)
             {
                 client.Disconnect();
+                isConnected = false;
+            }
+        }
+
+        /// <summary>
+        /// The server and OnDisconnectedFromServer both get the reason.
+        /// </summary>
+        public override void Disconnect(string reason)
+        {
+            if (client != null)
+            {
+                client.Disconnect(reason);
                 isConnected = false;
             }
         }
