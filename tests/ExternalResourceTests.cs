@@ -88,9 +88,9 @@ namespace Tests
             Assert.Equal(16, star.width);
             Assert.Same(star, resource.GetAsset("Star"));
             Assert.Null(resource.GetAsset<TextAsset>("Star"));
-            Assert.Null(resource.GetAsset("Nothing"));
             Assert.Equal("Star", resource.mainAsset.name);
             Assert.Equal(new Object[] { star }, resource.GetAllAssets());
+            Assert.Null(resource.GetAsset("Nothing"));
 
             Assert.NotNull(resource.LoadPrefabOrCreateEmptyGameObject("Missing"));
             Assert.Equal("Diffuse", resource.LoadMaterialSafely("Missing").shader.name);

@@ -82,10 +82,6 @@ namespace JallaFen
 		/// </summary>
 		public T GetAsset<T>(string name) where T : Object
 		{
-			if (!_allAssetsNames.Contains(name))
-			{
-				return null;
-			}
 			Object asset;
 			if (!_assets.TryGetValue(name, out asset))
 			{
