@@ -191,7 +191,8 @@ namespace Lidgren.Network
 
         public void Start(int port)
         {
-            _listener = new TcpListener(IPAddress.Any, port);
+            _listener = new TcpListener(IPAddress.IPv6Any, port);
+            _listener.Server.DualMode = true;
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             Task.Run(AcceptLoop);
