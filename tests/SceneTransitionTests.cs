@@ -57,8 +57,8 @@ namespace Tests
             base.Dispose();
         }
 
-        public void Handle(OnSceneLoadStarted @event) { _events.Add("started"); }
-        public void Handle(OnSceneLoadCompleted @event) { _events.Add("completed"); }
+        void IEventHandler<OnSceneLoadStarted>.Handle(OnSceneLoadStarted @event) { _events.Add("started"); }
+        void IEventHandler<OnSceneLoadCompleted>.Handle(OnSceneLoadCompleted @event) { _events.Add("completed"); }
 
         void Transition(SceneTransition transition, int completions = 1)
         {

@@ -27,8 +27,8 @@ namespace Tests
             base.Dispose();
         }
 
-        public void Handle(OnOpenPanelNotFound @event) { _notFound.Add(@event.type.Name); }
-        public void Handle(OnOpenPanelNotFoundByName @event) { _notFound.Add(@event.name); }
+        void IEventHandler<OnOpenPanelNotFound>.Handle(OnOpenPanelNotFound @event) { _notFound.Add(@event.type.Name); }
+        void IEventHandler<OnOpenPanelNotFoundByName>.Handle(OnOpenPanelNotFoundByName @event) { _notFound.Add(@event.name); }
 
         /// <summary>A UIManager whose serialized fields are set before it wakes.</summary>
         static UIManager Manager(params (string field, object value)[] fields)
@@ -41,7 +41,7 @@ namespace Tests
             return manager;
         }
 
-        public static void Click(Component target)
+        static void Click(Component target)
         {
             ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
         }
