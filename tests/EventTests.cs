@@ -78,14 +78,14 @@ namespace Tests
         [Fact]
         public void Publish_OfTheSameTypeInsideItsDispatch_Throws()
         {
-            Exception thrown = null;
             var a = Handler("a");
             a.Subscribe();
-            a.onHandle = e => thrown = Record.Exception(() => this.Publish(new Ping()));
+            a.onHandle = e => this.Publish(new Ping());
+            Assert.Throws<InvalidOperationException>(() => this.Publish(new Ping()));
 
+            a.onHandle = null;
             this.Publish(new Ping());
-            Assert.IsType<InvalidOperationException>(thrown);
-            Assert.Equal(new[] { "a" }, _calls);
+            Assert.Equal(new[] { "a", "a" }, _calls);
         }
 
         [Fact]

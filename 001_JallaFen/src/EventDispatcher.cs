@@ -137,28 +137,34 @@ namespace JallaFen
 					var totalProcessed = 0;
 					// Count is read each pass; entries are only appended or flagged during
 					// dispatch, never removed, so indices stay valid.
-					for(var i = 0; i < _subscriptions[type].Count; i++)
+					try
 					{
-						if (evt.cancelled)
+						for(var i = 0; i < _subscriptions[type].Count; i++)
 						{
-							break;
+							if (evt.cancelled)
+							{
+								break;
+							}
+							subscription = _subscriptions[type][i];
+							if (subscription.delete)
+							{
+								hasToBeRemoved = true;
+								continue;
+							}
+							handler = subscription.handler as IEventHandler<T>;
+							if(handler != null)
+							{
+								handler.Handle(evt);
+								totalProcessed++;
+							}
 						}
-						subscription = _subscriptions[type][i];
-						if (subscription.delete)
-						{
-							hasToBeRemoved = true;
-							continue;
-						}
-						handler = subscription.handler as IEventHandler<T>;
-            if(handler != null)
-            {
-              handler.Handle(evt);
-              totalProcessed++;
-            }
 					}
-
-          // Pop before the cleanup so the lists can be changed directly again.
-          _currentDispatchs.Pop();
+					finally
+					{
+						// Pop before the cleanup so the lists can be changed directly again.
+						// It runs even when a handler throws, so the type can be published again.
+						_currentDispatchs.Pop();
+					}
 
 					if (hasToBeRemoved)
 					{

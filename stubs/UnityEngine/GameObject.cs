@@ -118,7 +118,7 @@ namespace UnityEngine
             for (var t = transform; t != null; t = t.parent)
             {
                 var found = t.gameObject.GetComponent<T>();
-                if (found != null && !(found is Object o && o == null))
+                if (found != null)
                     return found;
             }
             return default(T);
