@@ -266,7 +266,7 @@ namespace Tests
             Assert.Equal(new[] { "Copy" }, clicked);
             Assert.True(menu.gameObject.activeSelf);
 
-            Host.ReleaseMouseButton(1);
+            Host.SetTouchCount(1);
             Frames(1);
             Assert.False(menu.gameObject.activeSelf);
             Assert.Empty(menu.GetComponentsInChildren<ContextualMenuListElement>(true));

@@ -57,10 +57,8 @@ namespace Lidgren.Network
             _peer = peer;
             _tcp = tcp;
             _stream = tcp.GetStream();
-            RemoteEndPoint = (IPEndPoint)tcp.Client.RemoteEndPoint;
         }
 
-        public IPEndPoint RemoteEndPoint { get; private set; }
         /// <summary>On a server, the data that the client wrote into its connect message.</summary>
         public NetIncomingMessage RemoteHailMessage { get; internal set; }
 

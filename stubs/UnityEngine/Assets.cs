@@ -37,14 +37,12 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
+            return new Sprite { texture = texture, rect = rect, name = texture.name };
         }
     }
 
@@ -62,7 +60,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] _bytes;
-        public TextAsset(string text) { _bytes = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text { get { return Encoding.UTF8.GetString(_bytes); } }
         public byte[] bytes { get { return _bytes; } }

@@ -9,7 +9,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52 }
+    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2 }
 
     public class Object
     {
@@ -157,7 +157,6 @@ namespace UnityEngine
     {
         internal readonly Type[] types;
         public RequireComponent(Type requiredComponent) { types = new[] { requiredComponent }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { types = new[] { requiredComponent, requiredComponent2 }; }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

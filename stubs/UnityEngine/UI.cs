@@ -55,7 +55,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         [SerializeField] float m_OrthographicSize = 5f;
-        public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
 
         /// <summary>The first active and enabled camera.</summary>
         public static Camera main { get { return Engine.LiveBehaviours().OfType<Camera>().FirstOrDefault(c => c.enabled); } }
