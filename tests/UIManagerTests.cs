@@ -218,6 +218,11 @@ namespace Tests
             Assert.False(tips[0].gameObject.activeSelf);
         }
 
+        class Cursor : ICursorPositionProvider
+        {
+            public Vector3 cursorPosition { get { return new Vector3(1900, 1000, 0); } }
+        }
+
         static GameObject MenuPrefab()
         {
             var element = Host.Prefab("Item", go =>
@@ -271,9 +276,14 @@ namespace Tests
             Assert.False(menu.gameObject.activeSelf);
             Assert.Empty(menu.GetComponentsInChildren<ContextualMenuListElement>(true));
 
-            Host.SetMousePosition(new Vector3(1900, 1000, 0));
-            manager.ShowContextualMenu(items);
-            Assert.Equal(new Vector2(1, 1), rect.pivot);
+            CursorUtility.cursorPositionProvider = new Cursor();
+            try
+            {
+                manager.ShowContextualMenu(items);
+                Assert.Equal(new Vector3(940, 460, 0), rect.localPosition);
+                Assert.Equal(new Vector2(1, 1), rect.pivot);
+            }
+            finally { CursorUtility.cursorPositionProvider = null; }
         }
 
         static GameObject StringElementPrefab()

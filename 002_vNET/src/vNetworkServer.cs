@@ -254,7 +254,8 @@ namespace vNET
 
             MonoBehaviour component;
             System.Reflection.MethodInfo onNetworkInstantiate = view.FindOnNetworkInstantiate(out component);
-            if (onNetworkInstantiate != null && onNetworkInstantiate.GetParameters().Length == data.Length + 1)
+            System.Reflection.ParameterInfo[] parameters = onNetworkInstantiate == null ? null : onNetworkInstantiate.GetParameters();
+            if (parameters != null && parameters.Length == data.Length + 1 && parameters[data.Length].ParameterType == typeof(NetworkMessageInfo))
                 data = data.Concat(new object[] { new NetworkMessageInfo(owner) }).ToArray();
             view.CallOnNetworkInstantiateOnGameObject(data);
 
