@@ -132,10 +132,10 @@ namespace Lidgren.Network
 
     public sealed class NetClient : NetPeer
     {
-        readonly object _owner;
         NetConnection _connection;
 
-        public NetClient(object owner) { _owner = owner; }
+        /// <summary>The owner is the network that uses this client; nothing here needs it.</summary>
+        public NetClient(object owner) { }
 
         /// <summary>Connects in the background; a failed connect ends in a disconnected status with the reason.</summary>
         public void Connect(string host, int port, NetOutgoingMessage hail)
@@ -178,11 +178,11 @@ namespace Lidgren.Network
 
     public sealed class NetServer : NetPeer
     {
-        readonly object _owner;
         readonly System.Collections.Generic.List<NetConnection> _connections = new System.Collections.Generic.List<NetConnection>();
         TcpListener _listener;
 
-        public NetServer(object owner) { _owner = owner; }
+        /// <summary>The owner is the network that uses this server; nothing here needs it.</summary>
+        public NetServer(object owner) { }
 
         /// <summary>The port listened on; Start(0) takes a free one.</summary>
         public int Port { get; private set; }

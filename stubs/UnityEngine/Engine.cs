@@ -17,8 +17,7 @@ namespace UnityEngine
         internal static readonly List<Object> pendingDestroys = new List<Object>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        internal static readonly List<KeyValuePair<string, LoadSceneMode>> sceneLoads = new List<KeyValuePair<string, LoadSceneMode>>();
-        internal static readonly List<AsyncOperation> sceneLoadOperations = new List<AsyncOperation>();
+        internal static readonly List<(string name, LoadSceneMode mode, AsyncOperation operation)> sceneLoads = new List<(string, LoadSceneMode, AsyncOperation)>();
         internal static int buildingPrefab;
         internal static Scene activeScene = new Scene("");
         internal static Scene? buildingScene;
@@ -143,13 +142,11 @@ namespace UnityEngine
         internal static void LoadScenes()
         {
             var loads = sceneLoads.ToList();
-            var operations = sceneLoadOperations.ToList();
             sceneLoads.Clear();
-            sceneLoadOperations.Clear();
-            for (int i = 0; i < loads.Count; i++)
+            foreach (var load in loads)
             {
-                var scene = new Scene(loads[i].Key);
-                if (loads[i].Value == LoadSceneMode.Single)
+                var scene = new Scene(load.name);
+                if (load.mode == LoadSceneMode.Single)
                 {
                     foreach (var root in objects.Where(g => !g.isAsset && g.transform.parent == null && g.sceneField.name != "DontDestroyOnLoad").ToList())
                         DestroyNow(root);
@@ -158,7 +155,7 @@ namespace UnityEngine
                 buildingScene = scene;
                 try { scenes[scene.name](); }
                 finally { buildingScene = null; }
-                operations[i].isDoneField = true;
+                load.operation.isDoneField = true;
             }
         }
 
@@ -206,12 +203,9 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
     }
 
     public class AsyncOperation : YieldInstruction

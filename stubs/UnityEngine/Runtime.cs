@@ -31,8 +31,7 @@ namespace UnityEngine.SceneManagement
                 operation.isDoneField = true;
                 return operation;
             }
-            Engine.sceneLoads.Add(new KeyValuePair<string, LoadSceneMode>(sceneName, mode));
-            Engine.sceneLoadOperations.Add(operation);
+            Engine.sceneLoads.Add((sceneName, mode, operation));
             return operation;
         }
     }
