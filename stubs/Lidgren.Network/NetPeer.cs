@@ -113,18 +113,24 @@ namespace Lidgren.Network
             }
         }
 
+        /// <summary>Claims the connection as closed before the Disconnect frame leaves, so that this side reports its own reason.</summary>
         public void Disconnect(string byeMessage)
         {
+            if (Interlocked.Exchange(ref _closed, 1) != 0) return;
             var bye = new NetBuffer();
             bye.Write(byeMessage);
             SendFrame(DisconnectFrame, bye);
-            Close(byeMessage);
+            Report(byeMessage);
         }
 
         /// <summary>The first close reports the disconnection once, with its reason.</summary>
         void Close(string reason)
         {
-            if (Interlocked.Exchange(ref _closed, 1) != 0) return;
+            if (Interlocked.Exchange(ref _closed, 1) == 0) Report(reason);
+        }
+
+        void Report(string reason)
+        {
             _tcp.Close();
             _peer.DeliverStatus(this, false, reason);
         }
