@@ -179,11 +179,26 @@ namespace Tests
             Assert.True(Until(() => proxy.GetComponent<Sidekick>().calls.Count == 2));
             Frames(3);
 
-            Assert.Equal(new[] { "spawn Bob 3 from 1", "Hello all", "Hello others", "Hello server", "Hello typed" }, server.calls);
+            Assert.Equal(new[] { "spawn Bob 3 from 1", "Hello all", "Hello others", "Hello server" }, server.calls);
             Assert.Equal(new[] { "spawn Bob 3", "Hello all", "Hello owner", "Hello targets", "Hello owners" }, owner.calls);
             Assert.Equal(new[] { "spawn Bob 3", "Hello all", "Hello others", "Hello target", "Hello targets" }, proxy.calls);
+            Assert.Equal(new[] { "Hello typed" }, server.GetComponent<Sidekick>().calls);
             Assert.Equal(new[] { "Hello typed" }, owner.GetComponent<Sidekick>().calls);
             Assert.Equal(new[] { "Hello typed", "Hello typed target" }, proxy.GetComponent<Sidekick>().calls);
+        }
+
+        [Fact]
+        public void AnRPCAimedAtAComponent_RunsLocallyOnThatComponent()
+        {
+            var ship = new GameObject("Ship");
+            var view = ship.AddComponent<NetworkView>();
+            var avatar = ship.AddComponent<Avatar>();
+            var sidekick = ship.AddComponent<Sidekick>();
+            view.InitManualNetworkView("Server", 7);
+
+            view.RPC(sidekick, RPC.Hello, RPCMode.Server, "aimed");
+            Assert.Empty(avatar.calls);
+            Assert.Equal(new[] { "Hello aimed" }, sidekick.calls);
         }
 
         [Fact]
@@ -232,6 +247,19 @@ namespace Tests
             Join("Dave", rpcs => buffered = rpcs);
             Assert.True(Until(() => buffered != null));
             Assert.Single(buffered);
+        }
+
+        [Fact]
+        public void ABufferedCallThatCantBeWritten_ThrowsAtTheCall_AndLaterPlayersStillJoin()
+        {
+            var view = new GameObject("Door").AddComponent<NetworkView>();
+            view.InitManualNetworkView("Server", 8);
+
+            Assert.Throws<Lidgren.Network.NetException>(() => view.RPC(RPC.Hello, RPCMode.Buffered, 'q'));
+            NetworkBufferedRPC[] buffered = null;
+            Join("Alice", rpcs => buffered = rpcs);
+            Assert.True(Until(() => buffered != null));
+            Assert.Empty(buffered);
         }
 
         [Fact]

@@ -658,19 +658,19 @@ namespace vNET
                 case RPCMode.Server:
                     if (network is vNetworkServer)
                     {
-                        ExecuteLocalRPC(rpcEnum, data);
+                        ExecuteLocalTargetedRPC(type, rpcEnum, data);
                     }
                     break;
 
                 case RPCMode.All:
                 case RPCMode.AllBuffered:
-                    ExecuteLocalRPC(rpcEnum, data);
+                    ExecuteLocalTargetedRPC(type, rpcEnum, data);
                     break;
 
                 case RPCMode.Owner:
                     if (isMine)
                     {
-                        ExecuteLocalRPC(rpcEnum, data);
+                        ExecuteLocalTargetedRPC(type, rpcEnum, data);
                     }
                     break;
 
@@ -678,7 +678,7 @@ namespace vNET
                 case RPCMode.AllExceptOwnerBuffered:
                     if (!isMine)
                     {
-                        ExecuteLocalRPC(rpcEnum, data);
+                        ExecuteLocalTargetedRPC(type, rpcEnum, data);
                     }
                     break;
 
@@ -761,25 +761,27 @@ namespace vNET
                 return;
             }
 
+            MonoBehaviour component = gameObject.GetComponent(type) as MonoBehaviour;
+
             //Exceute the RPC locally if we are the target
             switch (mode)
             {
                 case RPCMode.Server:
                     if (network is vNetworkServer)
                     {
-                        ExecuteLocalRPC(rpcEnum, data);
+                        ExecuteLocalTargetedRPC(component, rpcEnum, data);
                     }
                     break;
 
                 case RPCMode.All:
                 case RPCMode.AllBuffered:
-                    ExecuteLocalRPC(rpcEnum, data);
+                    ExecuteLocalTargetedRPC(component, rpcEnum, data);
                     break;
 
                 case RPCMode.Owner:
                     if (isMine)
                     {
-                        ExecuteLocalRPC(rpcEnum, data);
+                        ExecuteLocalTargetedRPC(component, rpcEnum, data);
                     }
                     break;
 
@@ -787,7 +789,7 @@ namespace vNET
                 case RPCMode.AllExceptOwnerBuffered:
                     if (!isMine)
                     {
-                        ExecuteLocalRPC(rpcEnum, data);
+                        ExecuteLocalTargetedRPC(component, rpcEnum, data);
                     }
                     break;
 

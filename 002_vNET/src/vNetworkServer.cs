@@ -183,8 +183,8 @@ namespace vNET
 
         internal override void SendBufferedRPC(int networkViewID, Enum rpcEnum, IEnumerable<NetworkPlayer> targets, object[] messageData)
         {
-            rpcManager.AddBufferedRPC(networkViewID, rpcEnum, "", targets, messageData);
             SendRPC(networkViewID, rpcEnum, targets, messageData);
+            rpcManager.AddBufferedRPC(networkViewID, rpcEnum, "", targets, messageData);
         }
 
         internal override void SendRPC(int networkViewID, Enum rpcEnum, IEnumerable<NetworkPlayer> targets, object[] messageData)
@@ -194,9 +194,9 @@ namespace vNET
 
         internal override void SendRPC(int networkViewID, Enum rpcEnum, RPCMode rpcMode, object[] messageData)
         {
+            SendRPC(networkViewID, rpcEnum, Targets(networkViewID, rpcMode), messageData);
             if (IsBuffered(rpcMode))
                 rpcManager.AddBufferedRPC(networkViewID, rpcEnum, "", rpcMode, messageData);
-            SendRPC(networkViewID, rpcEnum, Targets(networkViewID, rpcMode), messageData);
         }
 
         internal override void SendBufferedRPC(int networkViewID, Enum rpcEnum, string typeName, NetworkPlayer target, object[] messageData)
@@ -211,8 +211,8 @@ namespace vNET
 
         internal override void SendBufferedRPC(int networkViewID, Enum rpcEnum, string typeName, IEnumerable<NetworkPlayer> targets, object[] messageData)
         {
-            rpcManager.AddBufferedRPC(networkViewID, rpcEnum, typeName, targets, messageData);
             SendRPC(networkViewID, rpcEnum, typeName, targets, messageData);
+            rpcManager.AddBufferedRPC(networkViewID, rpcEnum, typeName, targets, messageData);
         }
 
         internal override void SendRPC(int networkViewID, Enum rpcEnum, string typeName, IEnumerable<NetworkPlayer> targets, object[] messageData)
@@ -222,9 +222,9 @@ namespace vNET
 
         internal override void SendRPC(int networkViewID, Enum rpcEnum, string typeName, RPCMode rpcMode, object[] messageData)
         {
+            SendRPC(networkViewID, rpcEnum, typeName, Targets(networkViewID, rpcMode), messageData);
             if (IsBuffered(rpcMode))
                 rpcManager.AddBufferedRPC(networkViewID, rpcEnum, typeName, rpcMode, messageData);
-            SendRPC(networkViewID, rpcEnum, typeName, Targets(networkViewID, rpcMode), messageData);
         }
         #endregion
 
