@@ -17,6 +17,14 @@ namespace Tests
         public void Handle(Ping @event) { calls.Add(_name); onHandle?.Invoke(@event); }
     }
 
+    public class Pong : Event { }
+
+    public class PingPongRecorder : Recorder, IEventHandler<Pong>
+    {
+        public PingPongRecorder(string name, List<string> calls) : base(name, calls) { }
+        void IEventHandler<Pong>.Handle(Pong @event) { calls.Add("pong"); }
+    }
+
     public class EventTests : TestBase
     {
         readonly List<string> _calls = new List<string>();
@@ -72,6 +80,28 @@ namespace Tests
             a.onHandle = null;
             _calls.Clear();
             this.Publish(new Ping());
+            Assert.Equal(new[] { "a", "late" }, _calls);
+        }
+
+        [Fact]
+        public void SubscriptionsToAnotherType_DuringDispatch_LeaveThePendingOneAlone()
+        {
+            var a = Handler("a");
+            var late = new PingPongRecorder("late", _calls);
+            _handlers.Add(late);
+            a.Subscribe();
+            a.onHandle = e =>
+            {
+                ApplicationController.Events.Subscribe<Ping>(late);
+                ApplicationController.Events.Subscribe<Pong>(late);
+                ApplicationController.Events.Unsubscribe<Pong>(late);
+            };
+
+            this.Publish(new Ping());
+            a.onHandle = null;
+            _calls.Clear();
+            this.Publish(new Ping());
+            this.Publish(new Pong());
             Assert.Equal(new[] { "a", "late" }, _calls);
         }
 

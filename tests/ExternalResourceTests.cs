@@ -79,17 +79,35 @@ namespace Tests
         }
 
         [Fact]
+        public void TheLoadingQueue_CountsACachedFirstBundle_InItsProgress()
+        {
+            var cached = FileUrl("cached.bundle", StarBundle);
+            ExternalResource kept = null;
+            ResourcesCache.LoadBundle(cached, r => kept = r, 0, false, true, true, null);
+            Assert.True(Until(() => kept != null));
+            var queue = new ExternalResourcesLoadingQueue();
+            var progress = new List<float>();
+            queue.elementCallback = r => progress.Add(queue.Progress);
+            queue.Enqueue(cached);
+            queue.Enqueue(FileUrl("b.bundle", StarBundle));
+            queue.Enqueue(FileUrl("c.bundle", StarBundle));
+
+            queue.StartDownload();
+            Assert.True(Until(() => progress.Count == 3));
+            Assert.Equal(new[] { 1f / 3, 2f / 3, 1f }, progress);
+        }
+
+        [Fact]
         public void AnExternalResource_GivesItsAssetsByNameAndType()
         {
             var resource = LoadStar(false);
 
-            Assert.Empty(resource.GetAllAssets());
             var star = resource.GetAsset<Texture2D>("Star");
             Assert.Equal(16, star.width);
             Assert.Same(star, resource.GetAsset("Star"));
             Assert.Null(resource.GetAsset<TextAsset>("Star"));
             Assert.Equal("Star", resource.mainAsset.name);
-            Assert.Equal(new Object[] { star }, resource.GetAllAssets());
+            Assert.Equal(new[] { "Star", "readme" }, resource.GetAllAssets().Select(a => a.name));
             Assert.Null(resource.GetAsset("Nothing"));
 
             Assert.NotNull(resource.LoadPrefabOrCreateEmptyGameObject("Missing"));
@@ -158,10 +176,12 @@ namespace Tests
 
             second.imageURL = "";
             Assert.Null(second.Image.sprite);
+            second.Image.fillMethod = Image.FillMethod.Horizontal;
             second.imageURL = _http.root + "broken.png";
-            Assert.True(Until(() => _http.Hits("/broken.png") == 1));
-            Frames(5);
-            Assert.Null(second.Image.sprite);
+            Assert.True(Until(() => second.Image.sprite == null));
+            Assert.Equal(1, _http.Hits("/broken.png"));
+            Assert.Equal(Image.Type.Simple, second.Image.type);
+            Assert.Equal(Image.FillMethod.Horizontal, second.Image.fillMethod);
         }
 
         [Fact]

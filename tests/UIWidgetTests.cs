@@ -84,6 +84,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AutoTypeText_WithoutPlayOnEnable_KeepsItsMessageWhenEnabledAgain()
+        {
+            var typer = Typer("", false);
+            typer.PlayOnEnable = false;
+            typer.Play("Hi");
+            Typed(typer, 6);
+
+            typer.gameObject.SetActive(false);
+            typer.gameObject.SetActive(true);
+            Assert.Equal(new[] { "Hi", "Hi" }, Typed(typer, 2));
+        }
+
+        [Fact]
         public void AutoTypeText_Loops_AfterItsPause()
         {
             var typer = Typer("ab", true);

@@ -37,8 +37,8 @@ namespace JallaFen
         var eventType = typeof(T);
 				// manage unsubscribe and subscribe when dispatching
 				// always prior to the dispatch action
-				var pendingSubscription = _pendingSubscriptions.FirstOrDefault(l => l.handler == handler && !l.delete);
-				// A later Subscribe replaces any pending one for this handler, so it is never
+				var pendingSubscription = _pendingSubscriptions.FirstOrDefault(l => l.handler == handler && l.eventType == eventType && !l.delete);
+				// A later Subscribe replaces any pending one for this handler and event type, so it is never
 				// added twice.
 				if (pendingSubscription != null)
 				{
@@ -89,7 +89,7 @@ namespace JallaFen
         var eventType = typeof(T);
 				// manage unsubscribe and subscribe when dispatching
 				// always prior to the dispatch action
-				var pendingSubscription = _pendingSubscriptions.FirstOrDefault(s => s.handler == handler);
+				var pendingSubscription = _pendingSubscriptions.FirstOrDefault(s => s.handler == handler && s.eventType == eventType);
 				if (pendingSubscription != null)
 				{
 					pendingSubscription.delete = true;

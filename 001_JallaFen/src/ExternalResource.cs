@@ -93,13 +93,13 @@ namespace JallaFen
 		
 		public IEnumerable<Object> GetAllAssets()
 		{
-			// Retries only names whose earlier load gave null; names never loaded are not
-			// included.
-			foreach(var n in _assets.Where (x => x.Value == null).Select (x => x.Key).ToList ())
+			// Loads every name of the bundle not loaded yet, and retries those whose earlier load
+			// gave null.
+			foreach(var n in _allAssetsNames.Where (x => !_assets.ContainsKey (x) || _assets[x] == null).ToList ())
 			{
 				_assets[n] = _bundle.LoadAsset (n);
 			}
-			return _assets.Select (p => p.Value);
+			return _allAssetsNames.Select (n => _assets[n]);
 		}
 		
 		

@@ -77,11 +77,11 @@ namespace JallaFen
 			{
 				Current = this.Peek ();
 				var next = this.Dequeue ();
-				ResourcesCache.LoadBundle (next.Key, ExternalResourceLoaded, next.Value, false, true, true, OnExternalResourceError);
 				// Counted after the dequeue, so the one in progress is added back: 4 queued gives
-				// 4.
+				// 4. Set before the load, whose callback comes at once for a cached bundle.
 				_total = this.Count + 1;
 				_isStarted = true;
+				ResourcesCache.LoadBundle (next.Key, ExternalResourceLoaded, next.Value, false, true, true, OnExternalResourceError);
 			}
 			else if(queueCallback != null)
 			{

@@ -88,10 +88,6 @@ namespace JallaFen.UI {
 			// start typing text on component activation...only if the play on enable variable is true.
 			if (_playOnEnable)
 				TypeTextComponentValue();
-
-			// Play is called whether or not typing was requested here, so a message stored earlier
-			// restarts on each enable; with play on enable the typing would otherwise start twice.
-			Play();
 		}
 
 

@@ -58,7 +58,7 @@ namespace JallaFen.UI
 				}
 
 				// The spinner switches the image to a radial fill; the original type and fill
-				// method are saved here and restored once the texture arrives.
+				// method are saved here and restored once the download ends, loaded or failed.
 				_tempImageType = _imageComponent.type;
 				_tempFillMethod = _imageComponent.fillMethod;
 
@@ -171,6 +171,8 @@ namespace JallaFen.UI
 			if (url == _imageUrl)
 			{
 				_isLoading = false;
+				_imageComponent.fillMethod = _tempFillMethod;
+				_imageComponent.type = _tempImageType;
 				_imageComponent.fillAmount = 1.0f;
 				_imageComponent.sprite = null;
 			}
