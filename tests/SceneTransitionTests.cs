@@ -27,6 +27,20 @@ namespace Tests
         }
     }
 
+    /// <summary>Throws in StartSceneLoad when asked, else in its LoadScene after a frame.</summary>
+    public class FailingSceneManager : JallaFen.SceneManager
+    {
+        public bool failOnStart;
+
+        public override void StartSceneLoad() { if (failOnStart) throw new System.InvalidOperationException("start failed"); }
+
+        protected override IEnumerator LoadScene()
+        {
+            yield return null;
+            throw new System.InvalidOperationException("load failed");
+        }
+    }
+
     public class SceneTransitionTests : TestBase, IEventHandler<OnSceneLoadStarted>, IEventHandler<OnSceneLoadCompleted>
     {
         readonly List<string> _events = new List<string>();
@@ -149,6 +163,25 @@ namespace Tests
             Assert.True(Until(() => _events.Count(e => e == "completed") == 3, 20));
             this.Execute(NoScreen("A"));
             Assert.Null(ShownScreen());
+        }
+
+        [Fact]
+        public void ATransitionWhoseSceneManagerThrows_Ends_AndTheQueuedOneRuns()
+        {
+            Host.RegisterScene("FailLoad", () => new GameObject("manager").AddComponent<FailingSceneManager>());
+            Host.RegisterScene("FailStart", () => new GameObject("manager").AddComponent<FailingSceneManager>().failOnStart = true);
+            Set(_controller, "_loadingScreenPrefabs", new List<GameObject> { ScreenPrefab("Plain") });
+
+            this.Execute(new SceneTransition("FailLoad"));
+            this.Execute(NoScreen("A"));
+            Assert.True(Until(() => RecordingSceneManager.calls.Contains("complete:A:False"), 20));
+
+            this.Execute(new SceneTransition("FailStart"));
+            this.Execute(NoScreen("B"));
+            Assert.True(Until(() => RecordingSceneManager.calls.Contains("complete:B:False"), 20));
+            Assert.Null(ShownScreen());
+            Assert.Null(ApplicationController.CurrentTransition);
+            Assert.Equal(3, _events.Count(e => e == "completed"));
         }
 
         [Fact]

@@ -166,153 +166,156 @@ namespace JallaFen {
             // get the loadingscreen
             LoadingScreen loadingScreen = null;
 
-            if (transition.useLoadingScreen) {
-            	// With no name the first prefab is used; a name with no match leaves the
-            	// transition running without a loading screen.
-            	GameObject loadingScreenGo = String.IsNullOrEmpty(transition.loadingScreenName) ? 
-	                _loadingScreenPrefabs.FirstOrDefault() : 
-	                _loadingScreenPrefabs.FirstOrDefault(p => p.name == transition.loadingScreenName);
+            // A transition that throws ends all the same: the finally block removes its loading screen and
+            // starts the queued transition, though OnSceneLoadCompleted is not published.
+            try {
+                if (transition.useLoadingScreen) {
+                	// With no name the first prefab is used; a name with no match leaves the
+                	// transition running without a loading screen.
+                	GameObject loadingScreenGo = String.IsNullOrEmpty(transition.loadingScreenName) ? 
+		                _loadingScreenPrefabs.FirstOrDefault() : 
+		                _loadingScreenPrefabs.FirstOrDefault(p => p.name == transition.loadingScreenName);
 
-				if (loadingScreenGo != null) {
-					var ls = Instantiate(loadingScreenGo, Vector3.zero, Quaternion.identity) as GameObject;
-					DontDestroyOnLoad(ls);
+					if (loadingScreenGo != null) {
+						var ls = Instantiate(loadingScreenGo, Vector3.zero, Quaternion.identity) as GameObject;
+						DontDestroyOnLoad(ls);
 
-					loadingScreen = ls.GetComponent<LoadingScreen>();
-					// A prefab without a LoadingScreen component is destroyed at once and loading
-					// continues without progress display.
-					if (loadingScreen == null) {
-						Destroy(ls);
+						loadingScreen = ls.GetComponent<LoadingScreen>();
+						// A prefab without a LoadingScreen component is destroyed at once and loading
+						// continues without progress display.
+						if (loadingScreen == null) {
+							Destroy(ls);
+						}
 					}
 				}
-			}
 
 
-			Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load screen added</color>");
+				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load screen added</color>");
 			
 
-			// unload scenes & collect garbage
-            if (!transition.additive) {
-                // One frame passes first so the freshly created loading screen can render before
-                // unloading starts.
-                yield return null;
+				// unload scenes & collect garbage
+                if (!transition.additive) {
+                    // One frame passes first so the freshly created loading screen can render before
+                    // unloading starts.
+                    yield return null;
 
-				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - GC start scene unload</color>");
-                foreach (SceneManager s in _sceneManagers) {
-                    s.StartSceneUnload();
+					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - GC start scene unload</color>");
+                    foreach (SceneManager s in _sceneManagers) {
+                        s.StartSceneUnload();
+                    }
+
+					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - scene unload end and GC collect start</color>");
+                    System.GC.Collect();
+
+					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - GC collect end</color>");
                 }
 
-				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - scene unload end and GC collect start</color>");
-                System.GC.Collect();
-
-				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - GC collect end</color>");
-            }
-
-			Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - unload and gc collected</color>");
+				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - unload and gc collected</color>");
 
 
-            for (int i = 0; i < transition.scenes.Length; i++) {
-            	var currentScene = transition.scenes[i];
-            	// Unless forced, a scene equal to the active scene is skipped, including its scene
-            	// manager load steps.
-            	if (!transition.forceReload && 
-            		(currentScene == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name)) {
-            		continue;
-            	}
+                for (int i = 0; i < transition.scenes.Length; i++) {
+                	var currentScene = transition.scenes[i];
+                	// Unless forced, a scene equal to the active scene is skipped, including its scene
+                	// manager load steps.
+                	if (!transition.forceReload && 
+                		(currentScene == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name)) {
+                		continue;
+                	}
 
-            	if (transition.useAsync) {
-					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - start load async/color>");
-	                var asyncLoading = 
-		                i > 0 || transition.additive ?
-		                useDeprecatedApplicationLoad ? 
-			                Application.LoadLevelAdditiveAsync(currentScene) :
-			                UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(currentScene, LoadSceneMode.Additive) :
-						useDeprecatedApplicationLoad ? 
-			                Application.LoadLevelAsync(currentScene) :
-			                UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(currentScene, LoadSceneMode.Single);
-		            while (!asyncLoading.isDone) {
-		                yield return null;
-		            }
+                	if (transition.useAsync) {
+						Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - start load async/color>");
+		                var asyncLoading = 
+			                i > 0 || transition.additive ?
+			                useDeprecatedApplicationLoad ? 
+				                Application.LoadLevelAdditiveAsync(currentScene) :
+				                UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(currentScene, LoadSceneMode.Additive) :
+							useDeprecatedApplicationLoad ? 
+				                Application.LoadLevelAsync(currentScene) :
+				                UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(currentScene, LoadSceneMode.Single);
+			            while (!asyncLoading.isDone) {
+			                yield return null;
+			            }
 
-					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load async completed</color>");
-				} else {
-					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load no async loading</color>");
-
-                    if (i > 0 || transition.additive) {
-                        if (useDeprecatedApplicationLoad) {
-                            Application.LoadLevelAdditive(currentScene);
-                        } else {
-                            UnityEngine.SceneManagement.SceneManager.LoadScene(currentScene, LoadSceneMode.Additive);
-                        }
-                    } else if (useDeprecatedApplicationLoad) {
-                        Application.LoadLevel(currentScene);
-                    } else {
-                        UnityEngine.SceneManagement.SceneManager.LoadScene(currentScene, LoadSceneMode.Single);
-                    }
-
-					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - no async load completed</color>");
-                    // A synchronous load completes on the next frame, so the wait lets the scene's
-                    // objects, and their scene managers, register before the lookup below.
-                    yield return null;
-					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - no async wait completed</color>");
-				}
-
-				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load scene completed</color>");
-
-				// The scene manager is found by name after its scene loads, so it must have
-				// registered during that load.
-				var sceneManager = _sceneManagers.FirstOrDefault(x => x.SceneName == currentScene);
-				if (sceneManager != null) {
-                    // Only the first scene of a non-additive transition becomes the current scene
-                    // manager; a missing manager clears it.
-                    if (i == 0 && !transition.additive) {
-                        _currentSceneManager = sceneManager;
-                    }
-                    sceneManager.StartSceneLoad();
-
-					var sceneLoadCoroutine = StartCoroutine(sceneManager.LoadCoroutine());
-
-					// support override of visual update if there's a loading screen
-					if (loadingScreen != null) {
-						loadingScreen.SetCurrentProgress(sceneManager.LoadingProgress, sceneManager.LoadingMessage);
-
-	                    // With a loading screen, progress is polled every frame until IsLoading
-	                    // turns false instead of waiting on the coroutine itself.
-	                    while (sceneManager.IsLoading) {
-	                        yield return null;
-	                        loadingScreen.SetCurrentProgress(sceneManager.LoadingProgress, sceneManager.LoadingMessage);
-	                    }
+						Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load async completed</color>");
 					} else {
-						yield return sceneLoadCoroutine;
+						Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load no async loading</color>");
+
+                        if (i > 0 || transition.additive) {
+                            if (useDeprecatedApplicationLoad) {
+                                Application.LoadLevelAdditive(currentScene);
+                            } else {
+                                UnityEngine.SceneManagement.SceneManager.LoadScene(currentScene, LoadSceneMode.Additive);
+                            }
+                        } else if (useDeprecatedApplicationLoad) {
+                            Application.LoadLevel(currentScene);
+                        } else {
+                            UnityEngine.SceneManagement.SceneManager.LoadScene(currentScene, LoadSceneMode.Single);
+                        }
+
+						Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - no async load completed</color>");
+                        // A synchronous load completes on the next frame, so the wait lets the scene's
+                        // objects, and their scene managers, register before the lookup below.
+                        yield return null;
+						Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - no async wait completed</color>");
 					}
 
-	                sceneManager.CompleteSceneLoad();
-				} else if (i == 0 && !transition.additive) {
-					_currentSceneManager = null;
+					Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - load scene completed</color>");
+
+					// The scene manager is found by name after its scene loads, so it must have
+					// registered during that load.
+					var sceneManager = _sceneManagers.FirstOrDefault(x => x.SceneName == currentScene);
+					if (sceneManager != null) {
+                        // Only the first scene of a non-additive transition becomes the current scene
+                        // manager; a missing manager clears it.
+                        if (i == 0 && !transition.additive) {
+                            _currentSceneManager = sceneManager;
+                        }
+                        sceneManager.StartSceneLoad();
+
+						var sceneLoadCoroutine = StartCoroutine(sceneManager.LoadCoroutine());
+
+						// support override of visual update if there's a loading screen
+						if (loadingScreen != null) {
+							loadingScreen.SetCurrentProgress(sceneManager.LoadingProgress, sceneManager.LoadingMessage);
+
+		                    // With a loading screen, progress is polled every frame until IsLoading
+		                    // turns false instead of waiting on the coroutine itself.
+		                    while (sceneManager.IsLoading) {
+		                        yield return null;
+		                        loadingScreen.SetCurrentProgress(sceneManager.LoadingProgress, sceneManager.LoadingMessage);
+		                    }
+						} else {
+							yield return sceneLoadCoroutine;
+						}
+
+		                sceneManager.CompleteSceneLoad();
+					} else if (i == 0 && !transition.additive) {
+						_currentSceneManager = null;
+					}
 				}
-			}
 
 
-			Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - end transition</color>");
+				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - end transition</color>");
 
-            if (loadingScreen != null) {
-                Destroy(loadingScreen.gameObject);
+				this.Publish(new OnSceneLoadCompleted());
+            } finally {
+                if (loadingScreen != null) {
+                    Destroy(loadingScreen.gameObject);
+                }
+
+				Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - remove load screen</color>");
+
+				// The current transition is cleared before the queued one starts, so a request made
+				// during OnSceneLoadCompleted starts at once rather than being queued.
+				_currentSceneTransition = null;
+
+				if (_queuedSceneTransition != null) {
+                    var queuedTransition = _queuedSceneTransition;
+                    _queuedSceneTransition = null;
+
+                    StartCoroutine(Load(queuedTransition));
+				}
             }
-
-			Debug.Log("<color=green>" + Time.realtimeSinceStartup + " - AC - remove load screen</color>");
-
-			
-			this.Publish(new OnSceneLoadCompleted());
-			
-			// The current transition is cleared before the queued one starts, so a request made
-			// during OnSceneLoadCompleted starts at once rather than being queued.
-			_currentSceneTransition = null;
-
-			if (_queuedSceneTransition != null) {
-                var queuedTransition = _queuedSceneTransition;
-                _queuedSceneTransition = null;
-
-                StartCoroutine(Load(queuedTransition));
-			}
         }
 		#endregion
 	}

@@ -42,18 +42,24 @@ namespace JallaFen
 		}
 
 		/// <summary>
-		/// Runs the subclass's LoadScene; IsLoading stays true until it ends.
+		/// Runs the subclass's LoadScene; IsLoading stays true until it ends, by an exception too.
 		/// </summary>
 		public IEnumerator LoadCoroutine()
 		{
 			IsLoading = true;
-			var work = LoadScene();
-			while (work.MoveNext())
+			try
 			{
-				yield return work.Current;
+				var work = LoadScene();
+				while (work.MoveNext())
+				{
+					yield return work.Current;
+				}
+				LoadingProgress = 1f;
 			}
-			LoadingProgress = 1f;
-			IsLoading = false;
+			finally
+			{
+				IsLoading = false;
+			}
 		}
 
 		/// <summary>
