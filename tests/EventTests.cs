@@ -119,7 +119,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Post_IsDeliveredByALaterFrame_WithItsSenderAndStats()
+        public void Post_IsDeliveredByALaterFrame_AsItsOwnType_WithItsSenderAndStats()
         {
             var stats = (IEventStatsProvider)ApplicationController.Events;
             int processed = stats.TotalProcessed;
@@ -139,6 +139,14 @@ namespace Tests
             Assert.Equal(0, stats.TotalInQueue);
             Assert.Equal(processed + 1, stats.TotalProcessed);
             Assert.Same(ping, stats.GetRecentEvents().Last());
+
+            var pong = new PingPongRecorder("b", _calls);
+            ApplicationController.Events.Subscribe<Pong>(pong);
+            Event posted = new Pong();
+            this.Post(posted);
+            Frames(1);
+            ApplicationController.Events.Unsubscribe<Pong>(pong);
+            Assert.Equal(new[] { "a", "pong" }, _calls);
         }
 
         [Fact]

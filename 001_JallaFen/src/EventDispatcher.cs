@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Diagnostics;
+using System.Reflection;
 using System.Collections.Generic;
 
 namespace JallaFen
@@ -205,13 +206,14 @@ namespace JallaFen
     {
       if(evt != null)
       {
-				var type = typeof(T);
-				// Caches a delegate that restores the static type T, since queued events are
-				// stored only as IEvent.
+				var type = evt.GetType();
+				// Caches a delegate that publishes under the event's runtime type, since queued events
+				// are stored only as IEvent and looked up by that type.
 				if (!_genericPublishDelegate.ContainsKey (type)) 
 				{
+					var publish = typeof(EventDispatcher).GetMethod("Publish").MakeGenericMethod(type);
 					_genericPublishDelegate [type] = (ievent) => {
-						Publish((T)ievent);
+						publish.Invoke(this, BindingFlags.DoNotWrapExceptions, null, new object[] { ievent }, null);
 					};
 				}
         _eventQueue.Add(evt);
@@ -249,8 +251,7 @@ namespace JallaFen
 					_eventQueue.RemoveAt(0);
 					if (!evt.cancelled)
 					{
-						// Looked up by runtime type; an event posted under a base type T has no
-						// delegate under its runtime type and is dropped.
+						// Looked up by runtime type, the key that Post caches the delegate under.
 						type = evt.GetType ();
 						if (_genericPublishDelegate.TryGetValue (type, out publishDelegate)) 
 						{
