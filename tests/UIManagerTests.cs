@@ -271,7 +271,10 @@ namespace Tests
             Assert.Equal(new[] { "Copy" }, clicked);
             Assert.True(menu.gameObject.activeSelf);
 
-            Host.SetTouchCount(1);
+            Host.SetTouches(1, TouchPhase.Began);
+            Frames(1);
+            Assert.True(menu.gameObject.activeSelf);
+            Host.SetTouches(1, TouchPhase.Ended);
             Frames(1);
             Assert.False(menu.gameObject.activeSelf);
             Assert.Empty(menu.GetComponentsInChildren<ContextualMenuListElement>(true));

@@ -287,7 +287,11 @@ namespace UnityEngine
         /// <summary>The mouse button is released during the next frame.</summary>
         public static void ReleaseMouseButton(int button) { Input.nextButtonsUp.Add(button); }
 
-        /// <summary>That many touches are down during the next frame.</summary>
-        public static void SetTouchCount(int count) { Input.nextTouchCount = count; }
+        /// <summary>That many touches, all in that phase, are on the screen during the next frame.</summary>
+        public static void SetTouches(int count, TouchPhase phase)
+        {
+            Input.nextTouchCount = count;
+            Input.nextTouchPhase = phase;
+        }
     }
 }

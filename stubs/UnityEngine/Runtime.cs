@@ -118,22 +118,39 @@ namespace UnityEngine
         public static int height { get { return 1080; } }
     }
 
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public TouchPhase phase { get; set; }
+    }
+
     /// <summary>Input that the host sets: the mouse position at once, button releases and touches for the next frame.</summary>
     public static class Input
     {
         internal static readonly HashSet<int> nextButtonsUp = new HashSet<int>();
         internal static int nextTouchCount;
+        internal static TouchPhase nextTouchPhase;
         static readonly HashSet<int> _buttonsUp = new HashSet<int>();
+        static TouchPhase _touchPhase;
 
         public static Vector3 mousePosition { get; internal set; }
         public static int touchCount { get; private set; }
         public static bool GetMouseButtonUp(int button) { return _buttonsUp.Contains(button); }
+
+        /// <summary>Every touch of the frame is in the phase that the host set.</summary>
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= touchCount) throw new ArgumentException("Index out of bounds.");
+            return new Touch { phase = _touchPhase };
+        }
 
         internal static void BeginFrame()
         {
             _buttonsUp.UnionWith(nextButtonsUp);
             nextButtonsUp.Clear();
             touchCount = nextTouchCount;
+            _touchPhase = nextTouchPhase;
             nextTouchCount = 0;
         }
 

@@ -127,8 +127,8 @@ namespace JallaFen.UI
 			// close the menu if OnPointerClick is then triggered, so this cases are treated first.
 			if (!_receivedClickThisFrame)
 			{
-				// Any frame with exactly one touch counts, not only its release.
-				if (Input.GetMouseButtonUp(0) || Input.GetMouseButtonUp(1) || Input.touchCount == 1)
+				// A single touch counts once it is lifted, as a button does on its release.
+				if (Input.GetMouseButtonUp(0) || Input.GetMouseButtonUp(1) || (Input.touchCount == 1 && Input.GetTouch(0).phase == TouchPhase.Ended))
 				{
 					if (_frameOpened < Time.frameCount)
 					{
