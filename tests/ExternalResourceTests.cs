@@ -170,8 +170,10 @@ namespace Tests
             Assert.Equal(Image.Type.Sliced, image.Image.type);
 
             var second = NewImage();
+            second.imageURL = _http.root + "pending.png";
             second.imageURL = _http.root + "slow/picture.png";
             Assert.Same(image.Image.sprite, second.Image.sprite);
+            Assert.Equal(Image.Type.Simple, second.Image.type);
             Assert.Equal(1, _http.Hits("/slow/picture.png"));
 
             second.imageURL = "";
@@ -188,17 +190,21 @@ namespace Tests
         public void ImageWWW_DestroyedMidDownload_RemovesItsCallbacks()
         {
             var image = NewImage();
-            var imageComponent = image.Image;
+            var hidden = NewImage();
             var url = _http.root + "slow/picture.png";
             image.imageURL = url;
+            hidden.gameObject.SetActive(false);
+            hidden.imageURL = url;
             WWW done = null;
             ResourcesCache.LoadWWW(url, w => done = w, null, false);
             Object.Destroy(image.gameObject);
+            Object.Destroy(hidden.gameObject);
             Frames(1);
 
             _http.Release();
             Assert.True(Until(() => done != null));
-            Assert.Null(imageComponent.sprite);
+            Assert.Null(image.Image.sprite);
+            Assert.Null(hidden.Image.sprite);
         }
     }
 }

@@ -44,6 +44,16 @@ namespace JallaFen.UI
 			{
 				_imageUrl = value;
 
+				// A download still pending for the previous URL is dropped: its spinner stops and the
+				// image gets back its own type and fill method before they are used or saved again.
+				if (_isLoading)
+				{
+					_isLoading = false;
+					_imageComponent.fillMethod = _tempFillMethod;
+					_imageComponent.type = _tempImageType;
+					_imageComponent.fillAmount = 1.0f;
+				}
+
 				// Cleared first, so an empty URL or a pending download never shows the previous
 				// picture.
 				_imageComponent.sprite = null;
@@ -181,8 +191,8 @@ namespace JallaFen.UI
 		private void OnDestroy()
 		{
 			// Unregister the pending callbacks so the download does not call back into a destroyed
-			// component.
-			if (_isLoading && !string.IsNullOrEmpty(_imageUrl))
+			// component; a URL not yet in the cache may still be downloading, even with no spinner.
+			if (!string.IsNullOrEmpty(_imageUrl) && !_spritesCache.ContainsKey(_imageUrl))
 			{
 				_imageComponent.sprite = null;
 				ResourcesCache.RemoveCallback(_imageUrl, LoadTexture, ErrorHandler);
