@@ -153,6 +153,8 @@ namespace Tests
             Assert.Equal(100, picture.GetComponent<LayoutElement>().preferredHeight);
             var buttons = Buttons(window);
             Assert.Equal(new[] { "OK", "Cancel" }, buttons.Select(b => b.GetComponentInChildren<Text>().text));
+            window.OpenModalWindow(settings);
+            Assert.Equal(buttons, Buttons(window));
 
             manager.ShowModalWindow(new ModalWindowSettings { title = "Dropped" }, "Other");
             Assert.Equal("Save?", window.transform.FindTransformByName("Title").GetComponent<Text>().text);

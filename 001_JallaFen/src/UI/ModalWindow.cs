@@ -52,9 +52,11 @@ namespace JallaFen.UI
 		// -----------------------------------------------------
 		public void OpenModalWindow(ModalWindowSettings settings)
 		{
-			// Null settings leave the window untouched.
+			// Null settings leave the window untouched. An open window is deactivated first, so its
+			// buttons go back to the pool before the new ones are added.
 			if (settings != null)
 			{
+				gameObject.SetActive(false);
 				gameObject.SetActive(true);
 				InitModalWindow(settings);
 			}
