@@ -78,8 +78,11 @@ namespace JallaFen
 				Current = this.Peek ();
 				var next = this.Dequeue ();
 				// Counted after the dequeue, so the one in progress is added back: 4 queued gives
-				// 4. Set before the load, whose callback comes at once for a cached bundle.
+				// 4. Set before the load, whose callback comes at once for a cached bundle. A
+				// restart after the queue ran out counts its own downloads.
 				_total = this.Count + 1;
+				_downloaded = 0f;
+				_failed = 0f;
 				_isStarted = true;
 				ResourcesCache.LoadBundle (next.Key, ExternalResourceLoaded, next.Value, false, true, true, OnExternalResourceError);
 			}
@@ -115,10 +118,11 @@ namespace JallaFen
 		}
 		/// <summary>
 		/// Items enqueued after start still download but are not counted in the total, so progress
-		/// can stay clamped at 1.
+		/// can stay clamped at 1. Once the queue runs out it can be started again.
 		/// </summary>
 		private void ProcessNext()
 		{
+			_isStarted = this.Count > 0;
 			if(this.Count > 0)
 			{
 				Current = this.Peek ();
