@@ -851,8 +851,11 @@ namespace vNET
 
         private void OnDestroy()
         {
-            network.rpcManager.RemoveOutgoingBufferedRPCs(id);
-            if (networkViews.ContainsKey(associatedNetworkName))
+            // Without a network name or an active network there are no buffered calls to remove, and
+            // without a name the view is in no list.
+            if (network != null)
+                network.rpcManager.RemoveOutgoingBufferedRPCs(id);
+            if (associatedNetworkName != null && networkViews.ContainsKey(associatedNetworkName))
             {
                 networkViews[associatedNetworkName].Remove(id);
             }

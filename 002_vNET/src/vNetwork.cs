@@ -89,9 +89,9 @@ namespace vNET
 
         internal static vNetwork GetNetwork(string networkName)
         {
-            vNetwork network;
-            // Logs a warning for an unknown name and returns null.
-            if (!vNetworks.TryGetValue(networkName, out network))
+            vNetwork network = null;
+            // Logs a warning for an unknown or missing name and returns null.
+            if (networkName == null || !vNetworks.TryGetValue(networkName, out network))
             {
                 UnityEngine.Debug.LogWarning("Can't find any network called " + networkName + " in active networks list");
             }
