@@ -106,16 +106,17 @@ namespace Tests
         }
 
         [Fact]
-        public void Publish_OfTheSameTypeInsideItsDispatch_Throws()
+        public void Publish_OfTheSameTypeInsideItsDispatch_Throws_AndTheDispatchStillEnds()
         {
             var a = Handler("a");
+            var late = Handler("late");
             a.Subscribe();
-            a.onHandle = e => this.Publish(new Ping());
+            a.onHandle = e => { late.Subscribe(); this.Publish(new Ping()); };
             Assert.Throws<InvalidOperationException>(() => this.Publish(new Ping()));
 
             a.onHandle = null;
             this.Publish(new Ping());
-            Assert.Equal(new[] { "a", "a" }, _calls);
+            Assert.Equal(new[] { "a", "a", "late" }, _calls);
         }
 
         [Fact]

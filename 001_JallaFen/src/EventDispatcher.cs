@@ -163,22 +163,23 @@ namespace JallaFen
 					finally
 					{
 						// Pop before the cleanup so the lists can be changed directly again.
-						// It runs even when a handler throws, so the type can be published again.
+						// It runs even when a handler throws, so the type can be published again
+						// and the subscriptions made during the dispatch apply.
 						_currentDispatchs.Pop();
-					}
 
-					if (hasToBeRemoved)
-					{
-						// clear dead subscriptions
-						_subscriptions[type].RemoveAll(s => s.delete);
-					}
-					if (_pendingSubscriptions.Count > 0)
-					{
-						// new subscription added during dispatch
-						_subscriptions[type].AddRange(_pendingSubscriptions.Where(s => s.eventType == type && !s.delete));
-						// Only this type's pending entries are moved; other types wait for their
-						// own next Publish.
-						_pendingSubscriptions.RemoveAll(s => s.eventType == type);
+						if (hasToBeRemoved)
+						{
+							// clear dead subscriptions
+							_subscriptions[type].RemoveAll(s => s.delete);
+						}
+						if (_pendingSubscriptions.Count > 0)
+						{
+							// new subscription added during dispatch
+							_subscriptions[type].AddRange(_pendingSubscriptions.Where(s => s.eventType == type && !s.delete));
+							// Only this type's pending entries are moved; other types wait for their
+							// own next Publish.
+							_pendingSubscriptions.RemoveAll(s => s.eventType == type);
+						}
 					}
 
           // Only events that reached at least one handler count toward stats and the recent list,
