@@ -42,17 +42,12 @@ namespace JallaFen.UI
 			get { return _imageUrl; }
 			set
 			{
-				_imageUrl = value;
-
-				// A download still pending for the previous URL is dropped: its spinner stops and the
-				// image gets back its own type and fill method before they are used or saved again.
+				// A download still pending for the previous URL ends here as a failed one does: its
+				// spinner stops and the image gets back its own type and fill method before they are
+				// saved again.
 				if (_isLoading)
-				{
-					_isLoading = false;
-					_imageComponent.fillMethod = _tempFillMethod;
-					_imageComponent.type = _tempImageType;
-					_imageComponent.fillAmount = 1.0f;
-				}
+					ErrorHandler(_imageUrl, null);
+				_imageUrl = value;
 
 				// Cleared first, so an empty URL or a pending download never shows the previous
 				// picture.
