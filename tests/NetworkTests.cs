@@ -176,7 +176,7 @@ namespace Tests
             view.RPC(RPC.Hello, new[] { server }, "owners");
             view.RPC(typeof(Sidekick), RPC.Hello, RPCMode.All, "typed");
             view.RPC(server.GetComponent<Sidekick>(), RPC.Hello, _players[1], "typed target");
-            Assert.True(Until(() => proxy.GetComponent<Sidekick>().calls.Count == 2));
+            Assert.True(Until(() => proxy.GetComponent<Sidekick>().calls.Count == 2 && owner.GetComponent<Sidekick>().calls.Count == 1));
             Frames(3);
 
             Assert.Equal(new[] { "spawn Bob 3 from 1", "Hello all", "Hello others", "Hello server" }, server.calls);
