@@ -154,7 +154,9 @@ namespace JallaFen
 			
 			public bool Remove(string key)
 			{
-				// Resolves the identifier to its object, then removes by object.
+				// Resolves the identifier to its object, then removes by object; the reverse map is
+				// pointed at this identifier first, so an object held under two ids loses this one.
+				if (_idToObject.ContainsKey (key)) _objectToId[_idToObject[key]] = key;
 				return _idToObject.ContainsKey (key) && Remove(_idToObject[key]);
 			}
 			
